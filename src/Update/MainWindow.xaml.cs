@@ -265,30 +265,41 @@ namespace Update
             }
             request.BeginGetResponse(ar =>
             {
-                WebResponse response = request.EndGetResponse(ar);
-                if (TotalBytes <= 0) TotalBytes = response.ContentLength;
-                using (FileStream fs = new FileStream(FileName, FileMode.OpenOrCreate))
+                try
                 {
-                    using (Stream stream = response.GetResponseStream())
+                    WebResponse response = request.EndGetResponse(ar);
+                    if (TotalBytes <= 0) TotalBytes = response.ContentLength;
+                    using (FileStream fs = new FileStream(FileName, FileMode.OpenOrCreate))
                     {
-                        while (IsDownloading)
+                        using (Stream stream = response.GetResponseStream())
                         {
-                            byte[] bytes = new byte[readBytes];
-                            int count = stream.Read(bytes, 0, bytes.Length);
-                            if (count > 0)
+                            while (IsDownloading)
                             {
-                                fs.Write(bytes, 0, count);
-                                DownloadBytes += count;
-                            }
-                            if (DownloadBytes == TotalBytes)
-                            {
-                                fs.Dispose();
-                                Complete();
+                                byte[] bytes = new byte[readBytes];
+                                int count = stream.Read(bytes, 0, bytes.Length);
+                                if (count > 0)
+                                {
+                                    fs.Write(bytes, 0, count);
+                                    DownloadBytes += count;
+                                }
+                                else if (TotalBytes > 0 && DownloadBytes != TotalBytes)
+                                {
+                                    throw new IOException("连接在下载完成前断开");
+                                }
+                                if (DownloadBytes == TotalBytes || count == 0)
+                                {
+                                    fs.Dispose();
+                                    Complete();
+                                }
                             }
                         }
                     }
                 }
-
+                catch (Exception)
+                {
+                    IsDownloading = false;
+                    MessageBox.Show("下载更新失败！");
+                }
             }, null);
         }
 
