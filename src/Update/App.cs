@@ -16,7 +16,7 @@ namespace Update
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            MessageBox.Show("出现未知错误" + Environment.NewLine + "" + e.Exception.Message + "");
+            MessageBox.Show("出现未知错误" + Environment.NewLine + e.Exception.Message);
             e.Handled = true;
         }
 

@@ -86,23 +86,22 @@ namespace Update
 
         public bool CheckeUpdate()
         {
-            string vvv = "";
+            string json = "";
             try
             {
-                var rrr = HttpHelper.Http.GetHtml(new HttpItem()
+                json = HttpHelper.Http.GetHtml(new HttpItem()
                 {
-                    URL = "http://jd.updates.example/WebApi/GetMainFileVer/" + ver + "",
+                    URL = "http://jd.updates.example/WebApi/GetMainFileVer/" + ver,
                     Encoding = Encoding.UTF8
-                });
-                vvv = rrr.Html;
-                if (String.IsNullOrEmpty(vvv))
+                }).Html;
+                if (String.IsNullOrEmpty(json))
                     return false;
-                mainFile = JsonConvert.DeserializeObject<mainfile>(vvv);
+                mainFile = JsonConvert.DeserializeObject<mainfile>(json);
                 if (mainFile.ver > ver)
                 {
                     if (MessageBox.Show($"最新版本为:{mainFile.ver.ToString("0.00")}" + "\r\n" + "当前版本为" + ver.ToString("0.00") + "\r\n" + "是否进行更新？", "确认更新", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
-                        MessageBox.Show($"本次更新内容如下：" + "\r\n" + mainFile.info);
+                        MessageBox.Show("本次更新内容如下：" + "\r\n" + mainFile.info);
                         return true;
                     }
                     else
@@ -353,7 +352,7 @@ namespace Update
             {
                 System.Diagnostics.Process.Start(processStartInfo);
             }
-            catch (System.ComponentModel.Win32Exception Err)
+            catch (System.ComponentModel.Win32Exception)
             {
                 MessageBox.Show(String.Format("系统找不到指定的文件。\r{0}", processStartInfo.FileName));
                 return;
@@ -373,7 +372,7 @@ namespace Update
             {
                 System.Diagnostics.Process.Start(processStartInfo);
             }
-            catch (System.ComponentModel.Win32Exception Err)
+            catch (System.ComponentModel.Win32Exception)
             {
                 System.Windows.MessageBox.Show(System.String.Format("系统找不到指定的文件。\r{0}", processStartInfo.FileName));
             }
